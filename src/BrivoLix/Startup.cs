@@ -59,6 +59,8 @@ namespace BrivoLix
             });
 
             services.AddSingleton<FFmpeg_Utils>();
+            services.AddSingleton<Token>();
+            services.AddSingleton<MySQLConfiguration>();
 
             services.TryAddSingleton<IDialerService, DialerService>();
 

@@ -8,6 +8,8 @@ using Xabe.FFmpeg;
 using System.Security.Claims;
 using Newtonsoft.Json;
 using SoapCore;
+using BrivoLix.Models.Contact;
+using BrivoLix.Models.Core;
 using BrivoLix.Models.Sales;
 using System.Net.Http;
 
@@ -47,7 +49,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sendQueue: json=" + JsonConvert.SerializeObject(data));
                     Configure_RabbitMQ rb = new Configure_RabbitMQ(Configuration);
@@ -76,7 +78,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sendQueue: name=" + name + "; json=" + JsonConvert.SerializeObject(data));
                     Configure_RabbitMQ rb = new Configure_RabbitMQ(Configuration);
@@ -99,14 +101,14 @@ namespace BrivoLix.Controllers
 
         [Route("api/sales/contact")]
         [HttpPost]
-        public async Task<IActionResult> getContactInfo([FromBody] List<JWContact> data)
+        public async Task<IActionResult> getContactInfo([FromBody] List<DataContact> data)
         {
             Response.Headers.Add("Access-Control-Allow-Origin", "*");
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     string _data = JsonConvert.SerializeObject(data);
                     Log.Warning("getContactInfo: json=" + _data);
@@ -135,7 +137,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sms: json=" + JsonConvert.SerializeObject(data));
                     QuanLy quanly = new QuanLy(Configuration);
@@ -161,7 +163,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sms_run: json=" + JsonConvert.SerializeObject(data));
                     QuanLy quanly = new QuanLy(Configuration);
@@ -204,7 +206,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("Social: json=" + JsonConvert.SerializeObject(data));
                     DatabaseConfigure db = new DatabaseConfigure(Configuration);
@@ -241,7 +243,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("Social: json=" + JsonConvert.SerializeObject(data));
                     OUT_CodeEmail output = new OUT_CodeEmail();
@@ -387,7 +389,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("getAccounts: customerId=" + customerId);
                     string rs_null = @"[ { ""accountNo"": """", ""accountName"": """", ""productType"": """", ""productCode"": """", ""productName"": """", ""status"": """", ""acInactStatus"": """", ""finStatus"": """", ""joinAccount"": """", ""currency"": """", ""balance"": """", ""availBalance"":"""", ""openDate"": """", ""expireDate"": """", ""interest"": """", ""poscode"": """", ""posName"": """" } ]";
@@ -433,7 +435,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     string rs_null = @"{ ""isSuccess"": false, ""code"": 0, ""message"": """", ""result"": null }";
                     QuanLy quanly = new QuanLy(Configuration);
@@ -485,7 +487,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     string rs_null = @"[ { ""transDate"": """", ""debitOrCredit"": """", ""debitAmount"": """", ""creditAmount"": """", ""refNo"": """", ""transRemark"": """", ""posCode"": """", ""posName"": """", ""customerName"": """", ""accountNo"": """", ""usableAmount"": """", ""approvalDate"": """", ""transNo"": """", ""posCodeTrans"": """", ""currAmount"": """" } ]";
                     if (string.IsNullOrEmpty(g)) { return Ok(rs_null); }
@@ -534,7 +536,7 @@ namespace BrivoLix.Controllers
             try
             {
                 var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + FINAL.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning($"getObject: {guid} code={code}; data={JsonConvert.SerializeObject(data)}");
                     if (string.IsNullOrEmpty(code)) { return StatusCode(403, new _ERROR("4", "Fail code 1.")); }

@@ -14,7 +14,7 @@ namespace BrivoLix.Services
         public string RabbitMQPassword { get; set; }
         public RabbitMQ_Utils(Microsoft.Extensions.Configuration.IConfiguration configuration)
         {
-            RabbitMQHostName = configuration.GetSection("RabbitMQ:Hostname").Get<string[]>();
+            RabbitMQHostName = configuration["RabbitMQ:Hostname"].Split(';');
             RabbitMQPort = Convert.ToInt32(configuration["RabbitMQ:Port"]);
             RabbitMQUserName = configuration["RabbitMQ:UserName"];
             RabbitMQPassword = configuration["RabbitMQ:Password"];

@@ -186,7 +186,7 @@ namespace ValreTor.Controllers
                         // checked nor used.
                         if (!String.IsNullOrWhiteSpace(infor_message.User_Id))
                         {
-                            Information_token_zalo_oa_data query_result = ConnectDataPostgree.GetInformationOaWithUserId(User_Id: infor_message.User_Id, Configuration["connect_database_omni_channel"].ToString());
+                            Information_token_zalo_oa_data query_result = ConnectDataPostgree.GetInformationOaWithUserId(oa_id: infor_message.User_Id, Configuration["connect_database_omni_channel"].ToString());
 
 
                             result.query_code = 0;
@@ -423,7 +423,7 @@ namespace ValreTor.Controllers
                 if (AuthHeader == "Basic " + CoreModel.Base64Encode(Configuration["private_service:Username"].ToString() + ":" + Configuration["private_service:Password"].ToString()))
                 {
 
-                    string query_result = ConnectDataPostgree.InsertUpdateOaToken(infor_message: infor_message, Configuration["connect_database_omni_channel"].ToString());
+                    string query_result = ConnectDataPostgree.InsertUpdateOaToken(information_oa: infor_message, Configuration["connect_database_omni_channel"].ToString());
 
                     result.query_code = 0;
                     result.query_result = query_result;
@@ -480,7 +480,7 @@ namespace ValreTor.Controllers
                 if (AuthHeader == "Basic " + CoreModel.Base64Encode(Configuration["private_service:Username"].ToString() + ":" + Configuration["private_service:Password"].ToString()))
                 {
 
-                    string query_result = ConnectDataPostgree.InsertZaloResultReply(id_message: infor_message.id_message, result_reply: infor_message.id_message, Configuration["connect_database_omni_channel"].ToString());
+                    string query_result = ConnectDataPostgree.InsertZaloResultReply(id_message: infor_message.id_message, id_user: infor_message.id_message, Configuration["connect_database_omni_channel"].ToString());
 
                     result.query_code = 0;
                     result.query_result = query_result;
@@ -687,7 +687,7 @@ namespace ValreTor.Controllers
                         // Blank or whitespace-only id_message values never reach the database.
                         if (!String.IsNullOrWhiteSpace(infor_message.id_message))
                         {
-                            string result_data = ConnectDataPostgree.GetMessageWithIdMessageFromDB(id_message: infor_message.id_message, Configuration["connect_database_omni_channel"].ToString());
+                            string result_data = ConnectDataPostgree.GetMessageWithIdMessageFromDB(message_id: infor_message.id_message, Configuration["connect_database_omni_channel"].ToString());
 
 
                             result.query_code = 0;
@@ -773,7 +773,7 @@ namespace ValreTor.Controllers
                         // passed to the data layer as received.
                         if (!String.IsNullOrWhiteSpace(infor_message.event_name))
                         {
-                            string result_data = ConnectDataPostgree.InsertWebhookZalo(infor_message: infor_message, Configuration["connect_database_omni_channel"].ToString());
+                            string result_data = ConnectDataPostgree.InsertWebhookZalo(data_zalo: infor_message, Configuration["connect_database_omni_channel"].ToString());
 
 
                             result.query_code = 0;

@@ -1,4 +1,5 @@
 using BrivoLix.Models;
+using BrivoLix.Types;
 using System.Runtime.Serialization;
 
 namespace BrivoLix.Model.Authentication

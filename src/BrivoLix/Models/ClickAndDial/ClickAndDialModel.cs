@@ -1,3 +1,4 @@
+using BrivoLix.Types;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.ServiceModel;
