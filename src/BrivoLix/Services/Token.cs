@@ -86,12 +86,12 @@ namespace BrivoLix.Services
                     return false;
                 }
                 var json_array = info.ToObject<dynamic>();
-                var username = Convert.ToString(json_array.username);
+                var username = Convert.ToString(json_array.Username);
                 if (String.IsNullOrWhiteSpace(username))
                 {
                     return false;
                 }
-                var password = Convert.ToString(json_array.password);
+                var password = Convert.ToString(json_array.Password);
                 if (String.IsNullOrWhiteSpace(password))
                 {
                     return false;
