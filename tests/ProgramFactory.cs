@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
+using RabbitMQ.Client;
 using Xunit;
 
 namespace Tests;
@@ -25,6 +26,38 @@ public class ProgramFactory : WebApplicationFactory<BrivoLix.Program>
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic",
             Convert.ToBase64String(Encoding.UTF8.GetBytes(Configuration[section + ":Username"] + ":" + Configuration[section + ":Password"])));
         return client;
+    }
+
+    private IConnection rabbit;
+
+    /// <summary>A channel on the RabbitMQ broker the settings name.</summary>
+    public IModel Rabbit()
+    {
+        rabbit ??= new ConnectionFactory
+        {
+            Port = int.Parse(Configuration["RabbitMQ:Port"]),
+            UserName = Configuration["RabbitMQ:UserName"],
+            Password = Configuration["RabbitMQ:Password"]
+        }.CreateConnection(Configuration["RabbitMQ:Hostname"].Split(';'));
+        return rabbit.CreateModel();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        rabbit?.Dispose();
+        base.Dispose(disposing);
+    }
+
+    /// <summary>The next message on the queue, waiting up to five seconds for it.</summary>
+    public static async Task<string> Next(IModel channel, string queue)
+    {
+        for (int i = 0; i < 50; i++)
+        {
+            var message = channel.BasicGet(queue, true);
+            if (message != null) return Encoding.UTF8.GetString(message.Body.ToArray());
+            await Task.Delay(100);
+        }
+        return null;
     }
 
     public static StringContent Json(object body) => new(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
