@@ -146,7 +146,7 @@ END$$
 -- Records an SMS sent for the ticket in_idTicket under the id in_idSP (a new id when blank); answers that id.
 CREATE OR REPLACE PROCEDURE sys_setsms(IN in_idTicket varchar(255), IN in_idSP varchar(255), IN in_status varchar(255), IN in_content text, IN in_phone varchar(255))
 BEGIN
-    DECLARE v_id varchar(255) DEFAULT IF(IFNULL(in_idSP, '') = '', UUID(), in_idSP);
+    DECLARE v_id varchar(255) DEFAULT IF(IFNULL(in_idSP, '') = '', CAST(UUID() AS CHAR), in_idSP);
     INSERT INTO app_fd_sp_sms (id, c_idTicket, c_phone, c_content, c_status, dateCreated)
     VALUES (v_id, in_idTicket, in_phone, in_content, in_status, NOW())
     ON DUPLICATE KEY UPDATE c_idTicket = in_idTicket, c_phone = in_phone, c_content = in_content, c_status = in_status;
@@ -165,7 +165,7 @@ BEGIN
             id varchar(255) PATH '$.id',
             channel varchar(255) PATH '$.channel',
             sender varchar(255) PATH '$.sender')) j;
-    SET v_id = IF(IFNULL(v_id, '') = '', UUID(), v_id);
+    SET v_id = IF(IFNULL(v_id, '') = '', CAST(UUID() AS CHAR), v_id);
     INSERT INTO app_fd_sp_social (id, c_channel, c_sender, c_content, dateCreated)
     VALUES (v_id, v_channel, v_sender, x_content, NOW())
     ON DUPLICATE KEY UPDATE c_channel = v_channel, c_sender = v_sender, c_content = x_content;
