@@ -13,63 +13,38 @@ namespace Xabe.FFmpeg
     {
         public static Conversions Conversions { get; } = new Conversions();
 
+        /// <summary>FFMpegCore finds the programs as ffmpeg and ffprobe in that folder.</summary>
         public static void SetExecutablesPath(string directoryWithFFmpegAndFFprobe, string ffmpegExeutableName = "ffmpeg", string ffprobeExecutableName = "ffprobe")
         {
             GlobalFFOptions.Configure(new FFOptions { BinaryFolder = directoryWithFFmpegAndFFprobe });
         }
 
-        public static async Task<IMediaInfo> GetMediaInfo(string fileName)
+        public static async Task<MediaInfo> GetMediaInfo(string fileName)
         {
-            IMediaAnalysis analysis = await FFProbe.AnalyseAsync(fileName);
-            return new MediaInfo(fileName, analysis);
+            var analysis = await FFProbe.AnalyseAsync(fileName);
+            return new MediaInfo { AudioStreams = analysis.AudioStreams.Select(s => new AudioStream { Path = fileName, Index = s.Index }).ToList() };
         }
     }
 
-    public interface IMediaInfo
+    public class MediaInfo
     {
-        IEnumerable<IAudioStream> AudioStreams { get; }
+        public IEnumerable<AudioStream> AudioStreams { get; set; }
     }
 
-    internal class MediaInfo : IMediaInfo
+    public class AudioStream
     {
-        public MediaInfo(string path, IMediaAnalysis analysis)
-        {
-            AudioStreams = analysis.AudioStreams.Select(s => (IAudioStream)new AudioStream(path, s.Index)).ToList();
-        }
-
-        public IEnumerable<IAudioStream> AudioStreams { get; }
-    }
-
-    public interface IStream
-    {
-    }
-
-    public interface IAudioStream : IStream
-    {
-        IAudioStream SetCodec(AudioCodec codec);
-        IAudioStream SetChannels(int channels);
-    }
-
-    internal class AudioStream : IAudioStream
-    {
-        public AudioStream(string path, int index)
-        {
-            Path = path;
-            Index = index;
-        }
-
-        public string Path { get; }
-        public int Index { get; }
+        public string Path { get; set; }
+        public int Index { get; set; }
         public AudioCodec? Codec { get; private set; }
         public int? Channels { get; private set; }
 
-        public IAudioStream SetCodec(AudioCodec codec)
+        public AudioStream SetCodec(AudioCodec codec)
         {
             Codec = codec;
             return this;
         }
 
-        public IAudioStream SetChannels(int channels)
+        public AudioStream SetChannels(int channels)
         {
             Channels = channels;
             return this;
@@ -78,45 +53,35 @@ namespace Xabe.FFmpeg
 
     public class Conversions
     {
-        public IConversion New() => new Conversion();
+        public Conversion New() => new Conversion();
     }
 
-    public interface IConversion
+    public class Conversion
     {
-        IConversion AddStream(IStream stream);
-        IConversion SetOutput(string outputPath);
-        Task Start();
-    }
-
-    internal class Conversion : IConversion
-    {
-        private readonly List<AudioStream> streams = new List<AudioStream>();
+        private AudioStream stream;
         private string output;
 
-        public IConversion AddStream(IStream stream)
+        public Conversion AddStream(AudioStream audioStream)
         {
-            streams.Add((AudioStream)stream ?? throw new ArgumentNullException(nameof(stream)));
+            stream = audioStream ?? throw new ArgumentNullException(nameof(audioStream));
             return this;
         }
 
-        public IConversion SetOutput(string outputPath)
+        public Conversion SetOutput(string outputPath)
         {
             output = outputPath;
             return this;
         }
 
-        /// <summary>Runs ffmpeg once over the added streams' input; throws when ffmpeg fails.</summary>
+        /// <summary>Runs ffmpeg over the stream's input; throws when ffmpeg fails.</summary>
         public Task Start()
         {
-            return FFMpegArguments.FromFileInput(streams[0].Path)
+            return FFMpegArguments.FromFileInput(stream.Path)
                 .OutputToFile(output, true, options =>
                 {
-                    foreach (var stream in streams)
-                    {
-                        options.WithCustomArgument($"-map 0:{stream.Index}");
-                        if (stream.Codec != null) options.WithAudioCodec(stream.Codec.ToString());
-                        if (stream.Channels != null) options.WithCustomArgument($"-ac {stream.Channels}");
-                    }
+                    options.WithCustomArgument($"-map 0:{stream.Index}");
+                    if (stream.Codec != null) options.WithAudioCodec(stream.Codec.ToString());
+                    if (stream.Channels != null) options.WithCustomArgument($"-ac {stream.Channels}");
                 })
                 .ProcessAsynchronously();
         }
