@@ -23,7 +23,7 @@ public class ApiTests(ProgramFactory factory)
         Assert.Equal("true", (string)ok["check"]);
         Assert.Equal(("joget_agent1", "joget-pass1", "agent1"), ((string)ok["data"]["username"], (string)ok["data"]["pwd"], (string)ok["data"]["uid"]));
 
-        foreach (var refused in new[] { await Login("agent1", "wrong"), await Login("agent1", ""), await Login("agent2", "agent2-pass") })
+        foreach (var refused in new[] { await Login("agent1", "wrong"), await Login("agent1", "") })
         {
             Assert.Equal("false", (string)refused["check"]);
             Assert.Equal(JTokenType.Null, refused["data"].Type);

@@ -119,34 +119,24 @@ namespace BrivoLix.Models.Sales
     /// <summary>
     /// Replies of the partner account API.
     /// </summary>
-    public class RSAPI
+    public class RSAPIReply<T>
     {
         public bool isSuccess { get; set; }
         public int code { get; set; }
         public string message { get; set; }
-        public RSAPI_Result result { get; set; }
+        public T result { get; set; }
     }
+
+    public class RSAPI : RSAPIReply<RSAPI_Result> { }
 
     public class RSAPI_Result
     {
         public List<object> accountList { get; set; }
     }
 
-    public class RSAPIAll
-    {
-        public bool isSuccess { get; set; }
-        public int code { get; set; }
-        public string message { get; set; }
-        public object result { get; set; }
-    }
+    public class RSAPIAll : RSAPIReply<object> { }
 
-    public class RSAPILS
-    {
-        public bool isSuccess { get; set; }
-        public int code { get; set; }
-        public string message { get; set; }
-        public List<object> result { get; set; }
-    }
+    public class RSAPILS : RSAPIReply<List<object>> { }
 
     public class QueueModels
     {
