@@ -5,7 +5,7 @@
 # and the partner stand-in server of stubs/. Run as root.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
-ldap_url=ldap://127.0.0.1:3389
+ldap_url=ldaps://127.0.0.1:3636
 ldap_admin=(-x -H "$ldap_url" -D cn=admin,dc=program,dc=local -w admin)
 
 missing=()
@@ -16,6 +16,8 @@ missing=()
 command -v ldapadd >/dev/null || missing+=(ldap-utils)
 [ -x /usr/bin/ffmpeg ] && [ -x /usr/bin/ffprobe ] || missing+=(ffmpeg)
 command -v python3 >/dev/null || missing+=(python3)
+command -v openssl >/dev/null || missing+=(openssl)
+command -v update-ca-certificates >/dev/null || missing+=(ca-certificates)
 if [ ${#missing[@]} -gt 0 ]; then
   export DEBIAN_FRONTEND=noninteractive
   apt-get update
@@ -53,13 +55,23 @@ if ! port_open 5672; then
 fi
 wait_for RabbitMQ port_open 5672
 
-# slapd from scripts/slapd.conf, with the base entries of db/ldap_base.ldif.
-if ! port_open 3389; then
-  mkdir -p /var/lib/program-ldap/data
+# slapd from scripts/slapd.conf over TLS, with the base entries of db/ldap_base.ldif. Its certificate, made
+# here once, joins the system's CAs so that the program and ldap-utils can check it.
+if ! port_open 3636; then
+  mkdir -p /var/lib/program-ldap/data /var/lib/program-ldap/tls
+  if [ ! -f /var/lib/program-ldap/tls/cert.pem ]; then
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1 \
+      -keyout /var/lib/program-ldap/tls/key.pem -out /var/lib/program-ldap/tls/cert.pem 2>/dev/null
+  fi
+  cp /var/lib/program-ldap/tls/cert.pem /usr/local/share/ca-certificates/program-ldap.crt
+  update-ca-certificates >/dev/null
   /usr/sbin/slapd -f "$root/scripts/slapd.conf" -h "$ldap_url/"
 fi
-wait_for slapd port_open 3389
+wait_for slapd port_open 3636
 ldapsearch -x -H "$ldap_url" -b dc=program,dc=local -s base >/dev/null 2>&1 || ldapadd "${ldap_admin[@]}" -f "$root/db/ldap_base.ldif" >/dev/null
+
+# The folders that ConvertWav:Folder and ImportExcelBangTinhCuoc:Folder name.
+mkdir -p /var/lib/program/audio /var/lib/program/import
 
 # The partner services' stand-in (Map:URL, SMS:URL) on 127.0.0.1:8099.
 if ! port_open 8099; then

@@ -46,10 +46,10 @@ public class ApiTests(ProgramFactory factory)
         Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
     }
 
-    /// <summary>A one-second mono MP3 made by ffmpeg.</summary>
-    private static string MakeAudio()
+    /// <summary>A one-second mono MP3 made by ffmpeg in the folder given.</summary>
+    private static string MakeAudio(string folder)
     {
-        string path = Path.Combine(Path.GetTempPath(), "tone-" + Guid.NewGuid().ToString("N") + ".mp3");
+        string path = Path.Combine(folder, "tone-" + Guid.NewGuid().ToString("N") + ".mp3");
         using var ffmpeg = Process.Start("/usr/bin/ffmpeg", $"-v error -f lavfi -i sine=frequency=440:duration=1 -ac 1 {path}");
         ffmpeg.WaitForExit();
         return path;
@@ -68,10 +68,15 @@ public class ApiTests(ProgramFactory factory)
     [Fact]
     public async Task ConvertWav_FromFileAndFromHttpUrl()
     {
-        string audio = MakeAudio();
+        string audio = MakeAudio(factory.Configuration["ConvertWav:Folder"]);
         var client = factory.CreateClient();
         var response = await client.GetAsync("/api/ConvertWav?url=" + Uri.EscapeDataString(audio));
         AssertStereo16BitWav(response, await response.Content.ReadAsByteArrayAsync());
+
+        // A file outside the folder is refused like a missing one, and so is a host the settings don't list.
+        string elsewhere = MakeAudio(Path.GetTempPath());
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/api/ConvertWav?url=" + Uri.EscapeDataString(elsewhere))).StatusCode);
+        File.Delete(elsewhere);
 
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
@@ -90,6 +95,7 @@ public class ApiTests(ProgramFactory factory)
         await serving;
         AssertStereo16BitWav(response, await response.Content.ReadAsByteArrayAsync());
         Assert.Equal("tone.wav", response.Content.Headers.ContentDisposition.FileName);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"/api/ConvertWav?url=http://localhost:{port}/tone.mp3")).StatusCode);
         File.Delete(audio);
 
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/api/ConvertWav?url=/no/such/file.mp3")).StatusCode);
@@ -98,7 +104,7 @@ public class ApiTests(ProgramFactory factory)
     [Fact]
     public async Task ImportExcelBangTinhCuoc_StoresTheCsvRowsAndAnswersThem()
     {
-        string csv = Path.Combine(Path.GetTempPath(), "rates-" + Guid.NewGuid().ToString("N") + ".csv");
+        string csv = Path.Combine(factory.Configuration["ImportExcelBangTinhCuoc:Folder"], "rates-" + Guid.NewGuid().ToString("N") + ".csv");
         await File.WriteAllTextAsync(csv, "NhaCungCap,LoaiMang,GiaNH,GiaSauS,GiaMotS\nViettel,Di động,1200,20,1.5\nVNPT,Cố định,800,15,1\n");
         string id = Guid.NewGuid().ToString("N");
         var client = factory.CreateClient();
@@ -109,9 +115,15 @@ public class ApiTests(ProgramFactory factory)
         Assert.Equal((id, "rates", "agent1"), ((string)answer["fk"], (string)answer["type"], (string)answer["create"]));
         Assert.Equal(new[] { "Viettel|Di động|1200|20|1.5", "VNPT|Cố định|800|15|1" },
             answer["chiTiet"].Select(r => string.Join("|", r["nhaCungCap"], r["loaiMang"], r["giaCuocNH"], r["giaCuocSauS"], r["giaCuocMotS"])));
-        File.Delete(csv);
 
-        response = await client.PostAsync("/api/ImportExcelBangTinhCuoc", ProgramFactory.Json(new { id, type = "rates", username = "agent1", fullname = "Agent One", url = csv }));
-        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        // A file outside the folder is refused like a missing one.
+        string elsewhere = Path.Combine(Path.GetTempPath(), Path.GetFileName(csv));
+        File.Move(csv, elsewhere);
+        foreach (var url in new[] { elsewhere, csv })
+        {
+            response = await client.PostAsync("/api/ImportExcelBangTinhCuoc", ProgramFactory.Json(new { id, type = "rates", username = "agent1", fullname = "Agent One", url }));
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        }
+        File.Delete(elsewhere);
     }
 }

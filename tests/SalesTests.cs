@@ -1,4 +1,5 @@
 using System.Net;
+using Microsoft.Extensions.Configuration;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,7 +17,8 @@ public class SalesTests(ProgramFactory factory)
     private async Task<(HttpStatusCode status, JToken body)> Post(string path, object body = null)
     {
         var response = await client.PostAsync(path, ProgramFactory.Json(body ?? new { }));
-        return (response.StatusCode, JToken.Parse(await response.Content.ReadAsStringAsync()));
+        string text = await response.Content.ReadAsStringAsync();
+        return (response.StatusCode, text == "" ? null : JToken.Parse(text));
     }
 
     private string Scalar(string sql, string id)
@@ -39,14 +41,18 @@ public class SalesTests(ProgramFactory factory)
     {
         string queue = "test-" + NewId();
         using var channel = factory.Rabbit();
-        var (status, body) = await Post("/api/sales/queue", new { name = queue, data = "payload 1" });
-        Assert.Equal((HttpStatusCode.Forbidden, "4"), (status, (string)body["code"]));
+        var (status, _) = await Post("/api/sales/queue", new { name = queue, data = "payload 1" });
+        Assert.Equal(HttpStatusCode.OK, status);
         Assert.Equal("payload 1", await ProgramFactory.Next(channel, queue));
 
         (status, _) = await Post("/api/sales/queue/name?name=" + queue, new { ticket = "TK001", step = 2 });
-        Assert.Equal(HttpStatusCode.Forbidden, status);
+        Assert.Equal(HttpStatusCode.OK, status);
         Assert.Equal(new JObject { ["ticket"] = "TK001", ["step"] = 2 }, JObject.Parse(await ProgramFactory.Next(channel, queue)), JToken.EqualityComparer);
         channel.QueueDelete(queue, false, false);
+
+        // A broker that can't be reached fails the send after its retries instead of passing it as sent.
+        var down = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["RabbitMQ:Hostname"] = "127.0.0.1", ["RabbitMQ:Port"] = "1" }).Build();
+        await Assert.ThrowsAnyAsync<Exception>(() => new ValreTor.Models.Sales.Configure_RabbitMQ(down).SendMessageAsync("payload 3", queue));
     }
 
     [Fact]

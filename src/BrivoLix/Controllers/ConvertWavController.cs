@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Serilog;
 using BadRequestObjectResult = Microsoft.AspNetCore.Mvc.BadRequestObjectResult;
@@ -19,10 +20,12 @@ namespace BrivoLix.Controllers
     {
         private readonly IHttpClientFactory _clientFactory;
         private FFmpeg_Utils fFmpeg;
-        public ConvertWavController(FFmpeg_Utils fFmpeg_Utils, IHttpClientFactory clientFactory)
+        private readonly IConfiguration configuration;
+        public ConvertWavController(FFmpeg_Utils fFmpeg_Utils, IHttpClientFactory clientFactory, IConfiguration configuration)
         {
             fFmpeg = fFmpeg_Utils;
             _clientFactory = clientFactory;
+            this.configuration = configuration;
         }
 
         public async Task<IActionResult> OnGetAsync(string url)
@@ -43,7 +46,9 @@ namespace BrivoLix.Controllers
                 }
                 else
                 {
-                    if (!System.IO.File.Exists(url))
+                    var folder = Path.GetFullPath(configuration["ConvertWav:Folder"]);
+                    url = Path.GetFullPath(url, folder);
+                    if (!url.StartsWith(folder + Path.DirectorySeparatorChar) || !System.IO.File.Exists(url))
                     {
                         logs.Add(new log("!System.IO.File.Exists(url). return BadRequest(url + \" not exist\");"));
                         return BadRequest(url + " not exist");
@@ -120,10 +125,15 @@ namespace BrivoLix.Controllers
             try
             {
                 var uri = new Uri(url);
+                if (!configuration["ConvertWav:Hosts"].Split(';').Contains(uri.Host))
+                {
+                    logs.Add(new log("host not allowed. return BadRequest(url + \" not allowed\");"));
+                    return BadRequest(url + " not allowed");
+                }
                 var filename = Path.GetFileNameWithoutExtension(uri.LocalPath);
                 logs.Add(new log("filename: " + filename));
                 var client = _clientFactory.CreateClient("my_http_client");
-                var response = await client.GetAsync(url);
+                using var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
                     using (var fs = new FileStream(file_path, FileMode.CreateNew))
@@ -142,6 +152,14 @@ namespace BrivoLix.Controllers
             catch (Exception ex)
             {
                 logs.Add(new log(ex.ToString()));
+                try
+                {
+                    if (System.IO.File.Exists(file_path))
+                    {
+                        System.IO.File.Delete(file_path);
+                    }
+                }
+                catch (Exception) { }
                 logs.Add(new log(" return StatusCode(500,ex);"));
                 return StatusCode(500, ex);
             }

@@ -68,7 +68,9 @@ namespace BrivoLix.Controllers
             try
             {
                 Log.Information($"ImportExcelBangTinhCuoc. id: {data.id}. type: {data.type}. username: {data.username}. fullname: {data.fullname}. url: {data.url}");
-                if (!System.IO.File.Exists(data.url))
+                var folder = Path.GetFullPath(configuration["ImportExcelBangTinhCuoc:Folder"]);
+                data.url = Path.GetFullPath(data.url, folder);
+                if (!data.url.StartsWith(folder + Path.DirectorySeparatorChar) || !System.IO.File.Exists(data.url))
                 {
                     return BadRequest(data.url + " no such file");
                 }
@@ -76,18 +78,24 @@ namespace BrivoLix.Controllers
                 var output_file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
                 System.IO.File.Copy(data.url, output_file);
                 var json_string = "[]";
-                using (var reader = new StreamReader(output_file))
-                using (var csv = new CsvReader(reader, CultureInfo.InvariantCulture, false))
+                try
                 {
-                    var options = new JsonSerializerOptions
+                    using (var reader = new StreamReader(output_file))
+                    using (var csv = new CsvReader(reader, CultureInfo.InvariantCulture, false))
                     {
-                        Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
-                    };
-                    json_string = JsonSerializer.Serialize(
-                        csv.GetRecords<ImportExcelData>(),
-                        options);
+                        var options = new JsonSerializerOptions
+                        {
+                            Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
+                        };
+                        json_string = JsonSerializer.Serialize(
+                            csv.GetRecords<ImportExcelData>(),
+                            options);
+                    }
                 }
-                System.IO.File.Delete(output_file);
+                finally
+                {
+                    System.IO.File.Delete(output_file);
+                }
                 var retry = 5;
                 var db_ok = false;
                 var chi_tiet = "";
@@ -111,7 +119,7 @@ namespace BrivoLix.Controllers
                 {
                     chi_tiet = "{}";
                 }
-                return Ok("{\r\n    \"fk\":\"" + data.id + "\",\r\n    \"type\":\"" + data.type + "\",\r\n    \"chiTiet\": "+chi_tiet+",\r\n    \"create\":\"" + data.username +"\"\r\n}");
+                return Ok("{\r\n    \"fk\":" + JsonSerializer.Serialize(data.id) + ",\r\n    \"type\":" + JsonSerializer.Serialize(data.type) + ",\r\n    \"chiTiet\": "+chi_tiet+",\r\n    \"create\":" + JsonSerializer.Serialize(data.username) +"\r\n}");
             }
             catch (Exception ex)
             {

@@ -54,7 +54,7 @@ namespace BrivoLix.Controllers
                     Log.Warning("sendQueue: json=" + JsonConvert.SerializeObject(data));
                     Configure_RabbitMQ rb = new Configure_RabbitMQ(Configuration);
                     await rb.SendMessageAsync(data.data, data.name, 0);
-                    return StatusCode(403, new _ERROR("4", "The server understood the request, but is refusing to fulfil it."));
+                    return Ok();
                 }
 
                 Log.Error("sendQueue: Authorization invalid");
@@ -84,7 +84,7 @@ namespace BrivoLix.Controllers
                     Configure_RabbitMQ rb = new Configure_RabbitMQ(Configuration);
                     string _data = JsonConvert.SerializeObject(data);
                     await rb.SendMessageAsync(_data, name, 0);
-                    return StatusCode(403, new _ERROR("4", "The server understood the request, but is refusing to fulfil it."));
+                    return Ok();
                 }
 
                 Log.Error("sendQueue: Authorization invalid");
@@ -277,7 +277,7 @@ namespace BrivoLix.Controllers
                                     if (lscodekk[i].type_table == "Table")
                                     {
                                         string f2 = db.getData_NameTable(lscodekk[i].table_name);
-                                        query += $@"'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodekk[i].table_name} where c_{lscodekk[i].id_lien_ket} = '{EscapeSql(data.kh)}')";
+                                        query += $@"'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodekk[i].table_name} where c_{lscodekk[i].id_lien_ket} = @id)";
                                     }
                                     else
                                     {
@@ -289,7 +289,7 @@ namespace BrivoLix.Controllers
                                     if (lscodekk[i].type_table == "Table")
                                     {
                                         string f2 = db.getData_NameTable(lscodekk[i].table_name);
-                                        query += $",'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodekk[i].table_name} where c_{lscodekk[i].id_lien_ket} = '{EscapeSql(data.kh)}')";
+                                        query += $",'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodekk[i].table_name} where c_{lscodekk[i].id_lien_ket} = @id)";
                                     }
                                     else
                                     {
@@ -312,7 +312,7 @@ namespace BrivoLix.Controllers
                                     if (lscodett[i].type_table == "Table")
                                     {
                                         string f2 = db.getData_NameTable(lscodett[i].table_name);
-                                        query += $@"'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodett[i].table_name} where c_{lscodett[i].id_lien_ket} = '{EscapeSql(data.ticket)}')";
+                                        query += $@"'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodett[i].table_name} where c_{lscodett[i].id_lien_ket} = @id)";
                                     }
                                     else
                                     {
@@ -326,7 +326,7 @@ namespace BrivoLix.Controllers
                                     if (lscodett[i].type_table == "Table")
                                     {
                                         string f2 = db.getData_NameTable(lscodett[i].table_name);
-                                        query += $",'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodett[i].table_name} where c_{lscodett[i].id_lien_ket} = '{EscapeSql(data.ticket)}')";
+                                        query += $",'{f}', (select JSON_ARRAYAGG(JSON_OBJECT({f2})) from jwdb.app_fd_{lscodett[i].table_name} where c_{lscodett[i].id_lien_ket} = @id)";
                                     }
                                     else
                                     {
@@ -406,7 +406,7 @@ namespace BrivoLix.Controllers
                         }
                         else
                         {
-                            string rs_shuwa = @"[ { ""accountNo"": """", ""accountName"": """ + rs.message + @""", ""productType"": """", ""productCode"": """", ""productName"": """", ""status"": """", ""acInactStatus"": """", ""finStatus"": """", ""joinAccount"": """", ""currency"": """", ""balance"": """", ""availBalance"":"""", ""openDate"": """", ""expireDate"": """", ""interest"": """", ""poscode"": """", ""posName"": """" } ]";
+                            string rs_shuwa = @"[ { ""accountNo"": """", ""accountName"": " + JsonConvert.ToString(rs.message) + @", ""productType"": """", ""productCode"": """", ""productName"": """", ""status"": """", ""acInactStatus"": """", ""finStatus"": """", ""joinAccount"": """", ""currency"": """", ""balance"": """", ""availBalance"":"""", ""openDate"": """", ""expireDate"": """", ""interest"": """", ""poscode"": """", ""posName"": """" } ]";
                             return Ok(rs_shuwa);
                         }
                     }
@@ -506,7 +506,7 @@ namespace BrivoLix.Controllers
                         }
                         else
                         {
-                            string rs_shuwa = @"[ { ""transDate"": """", ""debitOrCredit"": """", ""debitAmount"": """", ""creditAmount"": """", ""refNo"": """", ""transRemark"": """", ""posCode"": """", ""posName"": """", ""customerName"": """ + rs.message + @""", ""accountNo"": """", ""usableAmount"": """", ""approvalDate"": """", ""transNo"": """", ""posCodeTrans"": """", ""currAmount"": """" } ]";
+                            string rs_shuwa = @"[ { ""transDate"": """", ""debitOrCredit"": """", ""debitAmount"": """", ""creditAmount"": """", ""refNo"": """", ""transRemark"": """", ""posCode"": """", ""posName"": """", ""customerName"": " + JsonConvert.ToString(rs.message) + @", ""accountNo"": """", ""usableAmount"": """", ""approvalDate"": """", ""transNo"": """", ""posCodeTrans"": """", ""currAmount"": """" } ]";
                             return Ok(rs_shuwa);
                         }
                     }

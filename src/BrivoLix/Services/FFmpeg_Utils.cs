@@ -11,6 +11,7 @@ namespace BrivoLix.Services
             var audioStream = mediaInfo.AudioStreams?.FirstOrDefault()
                 ?.SetCodec(AudioCodec.pcm_s16le)
                 ?.SetChannels(2);
+            if (audioStream == null) return;
             await FFmpeg.Conversions.New()
                 .AddStream(audioStream)
                 .SetOutput(ouput_path)

@@ -52,7 +52,7 @@ namespace BrivoLix.Services
         {
             try
             {
-                using (var connection = new LdapConnection() { SecureSocketLayer = false })
+                using (var connection = new LdapConnection() { SecureSocketLayer = true })
                 {
                     connection.ConnectionTimeout = Convert.ToInt32(configuration["LDAP:timeout_milliseconds"]);
 

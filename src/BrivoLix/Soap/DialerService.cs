@@ -251,10 +251,11 @@ namespace BrivoLix.Soap
                 }
                 DateTime now2 = DateTime.Now.AddDays(1.0);
                 string? s = new { Username = username, Password = password, expiration = now2 }.ToJsonString();
+                string token = token_sevice.EncryptString(s) ?? throw new InvalidOperationException("token cannot be encrypted");
                 Log.Information("Passed. Return token");
                 return new TokenReply
                 {
-                    token = token_sevice.EncryptString(s),
+                    token = token,
                     expiration = now2.ToUniversalTime().ToString(),
                     status = Status.Ok
                 };

@@ -63,6 +63,7 @@ namespace BrivoLix.Models.PrivateService
     public class InsertZaloResultReply_Input
     {
         public string id_message { get; set; }
+        public string result_reply { get; set; }
     }
     public class InsertZaloResultReply_Output : PrivateService_Output<string> { }
 

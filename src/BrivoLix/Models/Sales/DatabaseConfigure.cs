@@ -55,7 +55,10 @@ namespace BrivoLix.Models.Sales
                 {
                     Log.Error("Configure_Database import: " + ex.Number.ToString() + " has occurred: " + ex.Message);
                 }
-                conn.Close();
+                finally
+                {
+                    conn.Close();
+                }
             }
             catch (Exception e)
             {

@@ -51,10 +51,14 @@ namespace ValreTor.Models.Sales
                 Log.Error("Loi SendMessage Queue " + queue + " --- mess : " + message + " -- lan " + solan + "--Error--" + ex.ToString());
 
                 // Retry count starts at zero, so one call makes at most four attempts, each
-                // opening a new connection and logging its failure.
+                // opening a new connection and logging its failure; the last failure is thrown.
                 if (solan < 3)
                 {
                     await SendMessageAsync(message, queue, solan+1);
+                }
+                else
+                {
+                    throw;
                 }
             }
         }
