@@ -47,14 +47,17 @@ public class DashboardTests(ProgramFactory factory)
     public async Task AgentData_PostThenGet_FiltersByGroupAndIndividualWithTotals()
     {
         var client = factory.CreateClient();
-        await client.PostAsync("/api/agent_data", ProgramFactory.Json(new[]
+        string login = Uri.EscapeDataString(GoodLogin());
+        await client.PostAsync("/api/agent_data?login_data=" + login, ProgramFactory.Json(new[]
         {
             new { c_userName = "a1", individual = "HN", c_tennhom = "Sales", tranthai_ext = "Busy" },
             new { c_userName = "a2", individual = "HN", c_tennhom = "Sales", tranthai_ext = "Available" },
             new { c_userName = "a3", individual = "HN", c_tennhom = "Support", tranthai_ext = "Not Available" },
             new { c_userName = "a4", individual = "HCM", c_tennhom = "Sales", tranthai_ext = "Wrapup_Time" },
         }));
-        string login = Uri.EscapeDataString(GoodLogin());
+        // Without the login, a post is refused and changes nothing.
+        var refused = await client.PostAsync("/api/agent_data", ProgramFactory.Json(new[] { new { c_userName = "x1", individual = "HN", c_tennhom = "Sales", tranthai_ext = "Busy" } }));
+        Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
 
         var sales = JObject.Parse(await client.GetStringAsync($"/api/agent_data?login_data={login}&nhomuser=Sales&in_individual=HN&in_role=r"));
         Assert.Equal(new[] { "a1", "a2" }, sales["ds_agent"].Select(a => (string)a["c_userName"]));
@@ -76,7 +79,8 @@ public class DashboardTests(ProgramFactory factory)
     public async Task QueueData_PostThenGet_ComputesSharesAndFiltersByDepartment()
     {
         var client = factory.CreateClient();
-        await client.PostAsync("/api/queue_data", ProgramFactory.Json(new
+        string login = Uri.EscapeDataString(GoodLogin());
+        await client.PostAsync("/api/queue_data?login_data=" + login, ProgramFactory.Json(new
         {
             agent_data_list = new[]
             {
@@ -87,7 +91,8 @@ public class DashboardTests(ProgramFactory factory)
             },
             mysql_dashboard_user_kq = new { slg_user = 4, slg_user_available = 1, slg_user_Outbound = 1, slg_user_Logout = 2 }
         }));
-        string login = Uri.EscapeDataString(GoodLogin());
+        var refused = await client.PostAsync("/api/queue_data", ProgramFactory.Json(new { agent_data_list = new[] { new { c_so_ext = "109", c_phong = "P1" } } }));
+        Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
 
         var all = JObject.Parse(await client.GetStringAsync($"/api/queue_data?login_data={login}"));
         Assert.Equal(4, all["agent_data_list"].Count());

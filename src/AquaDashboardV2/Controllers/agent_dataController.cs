@@ -39,6 +39,7 @@ namespace AquaDashboardV2.Controllers
                 if (login_User.Login(login_data))
                 {
                     in_role = "," + in_role +",";
+                    in_individual ??= "";
                     AgentData_return_client return_Client = new AgentData_return_client();
                     if (!string.IsNullOrEmpty(nhomuser))
                     {
@@ -88,10 +89,15 @@ namespace AquaDashboardV2.Controllers
             }
         }
         [HttpPost]
-        public void OnPost([FromBody] List<Agent_detail> agent_data_list)
+        public void OnPost([FromBody] List<Agent_detail> agent_data_list, string login_data)
         {
             try
             {
+                if (!login_User.Login(login_data))
+                {
+                    Response.StatusCode = StatusCodes.Status401Unauthorized;
+                    return;
+                }
                 if (agent_data_list != null)
                 {
                     global_data.ListAgentData = agent_data_list;

@@ -77,10 +77,15 @@ namespace AquaDashboardV2.Controllers
             }
         }
         [HttpPost]
-        public void OnPost([FromBody] data_post_server queue_data_list)
+        public void OnPost([FromBody] data_post_server queue_data_list, string login_data)
         {
             try
             {
+                if (!login_User.Login(login_data))
+                {
+                    Response.StatusCode = StatusCodes.Status401Unauthorized;
+                    return;
+                }
                 if (queue_data_list != null)
                 {
                     if (queue_data_list.mysql_dashboard_user_kq != null)
@@ -88,11 +93,11 @@ namespace AquaDashboardV2.Controllers
                         if (queue_data_list.mysql_dashboard_user_kq.slg_user > 0)
                         {
                             double tongSoLuong = queue_data_list.mysql_dashboard_user_kq.slg_user.Value;
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_available_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_available * 100 / tongSoLuong),2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_Busy_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Busy * 100 / tongSoLuong), 2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound * 100 / tongSoLuong), 2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available * 100 / tongSoLuong), 2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_Logout_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Logout * 100 / tongSoLuong), 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_available_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_available.GetValueOrDefault() * 100 / tongSoLuong),2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_Busy_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Busy.GetValueOrDefault() * 100 / tongSoLuong), 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound.GetValueOrDefault() * 100 / tongSoLuong), 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available.GetValueOrDefault() * 100 / tongSoLuong), 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_Logout_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Logout.GetValueOrDefault() * 100 / tongSoLuong), 2);
                         }  
                     }   
                     global_data.ListQueueData = queue_data_list;
