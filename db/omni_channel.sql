@@ -38,7 +38,7 @@ CREATE TABLE IF NOT EXISTS public.zalo_message_webhook (
 -- Replies sent from Joget, one row per message id.
 CREATE TABLE IF NOT EXISTS public.zalo_result_reply (
     id_message text PRIMARY KEY,
-    id_user text,
+    result_reply text,
     update_time timestamp NOT NULL DEFAULT now()
 );
 
@@ -69,10 +69,10 @@ RETURNS text LANGUAGE sql AS $$
 $$;
 
 -- Records a reply; answers "inserted", or "existed" when that message was already recorded.
-CREATE OR REPLACE FUNCTION public.omni_channel_zalo_insert_result_reply_zalo(p_id_message text, p_id_user text)
+CREATE OR REPLACE FUNCTION public.omni_channel_zalo_insert_result_reply_zalo(p_id_message text, p_result_reply text)
 RETURNS text LANGUAGE plpgsql AS $$
 BEGIN
-    INSERT INTO public.zalo_result_reply (id_message, id_user) VALUES (p_id_message, p_id_user)
+    INSERT INTO public.zalo_result_reply (id_message, result_reply) VALUES (p_id_message, p_result_reply)
     ON CONFLICT (id_message) DO NOTHING;
     RETURN CASE WHEN FOUND THEN 'inserted' ELSE 'existed' END;
 END $$;

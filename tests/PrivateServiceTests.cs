@@ -1,5 +1,6 @@
 using System.Net;
 using Newtonsoft.Json.Linq;
+using Npgsql;
 using Xunit;
 
 namespace Tests;
@@ -58,6 +59,9 @@ public class PrivateServiceTests(ProgramFactory factory)
         Assert.Equal((user, oa, "xin chào", "image"), ((string)stored["final_user_id"], (string)stored["final_oa_id"], (string)stored["message_text"], (string)stored["message_attachments"][0]["type"]));
         Assert.Equal("", (string)await Post("GetMessageWithIdMessageFromDB", new { id_message = NewId() }));
 
+        // An event with no sender, recipient or message, as a follow event comes, is stored all the same.
+        Assert.Equal("OK", (string)await Post("InsertWebhookZalo", new { event_name = "follow", app_id = "app-1" }));
+
         Assert.Equal(second, (string)await Post("GetIdMessageWithUserId", new { id_user = user, id_oa = oa }));
         Assert.Equal("", (string)await Post("GetIdMessageWithUserId", new { id_user = user, id_oa = "other" }));
     }
@@ -77,8 +81,14 @@ public class PrivateServiceTests(ProgramFactory factory)
     {
         string message = NewId();
         Assert.False((bool)await Post("CheckIdMessageZaloReplyFromJogetExisted", new { id_message = message }));
-        Assert.Equal("inserted", (string)await Post("InsertZaloResultReply", new { id_message = message }));
+        Assert.Equal("inserted", (string)await Post("InsertZaloResultReply", new { id_message = message, result_reply = "sent" }));
         Assert.True((bool)await Post("CheckIdMessageZaloReplyFromJogetExisted", new { id_message = message }));
+
+        using var connection = new NpgsqlConnection(factory.Configuration["connect_database_omni_channel"]);
+        connection.Open();
+        using var command = new NpgsqlCommand("SELECT result_reply FROM public.zalo_result_reply WHERE id_message = @id", connection);
+        command.Parameters.AddWithValue("id", message);
+        Assert.Equal("sent", command.ExecuteScalar());
     }
 
     [Fact]

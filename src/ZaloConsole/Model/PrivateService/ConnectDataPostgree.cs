@@ -811,13 +811,13 @@ SELECT * FROM public.zalo_message_webhook where final_message_id = @message_id o
                         // are swapped.
                         if (data_zalo.event_name.Contains("user_send"))
                         {
-                            final_oa_id = data_zalo.recipient.id;
-                            final_user_id = data_zalo.sender.id;
+                            final_oa_id = data_zalo.recipient?.id;
+                            final_user_id = data_zalo.sender?.id;
                         }
                         else
                         {
-                            final_user_id = data_zalo.recipient.id;
-                            final_oa_id = data_zalo.sender.id;
+                            final_user_id = data_zalo.recipient?.id;
+                            final_oa_id = data_zalo.sender?.id;
                         }
                         if (data_zalo.sender != null && !string.IsNullOrEmpty(data_zalo.sender.id))
                         {
@@ -876,10 +876,10 @@ INSERT INTO public.zalo_message_webhook(
                                 AddTextParameter(command, "message_quote_msg_id", message_quote_msg_id);
                                 AddTextParameter(command, "message_attachments", message_attachments);
                                 AddTextParameter(command, "message_text", message_text);
-                                AddTextParameter(command, "message_msg_id", data_zalo.message.msg_id);
+                                AddTextParameter(command, "message_msg_id", data_zalo.message?.msg_id);
                                 // The same msg_id fills both message_msg_id and final_message_id.
                                 // GetMessageWithIdMessageFromDB looks rows up by final_message_id.
-                                AddTextParameter(command, "final_message_id", data_zalo.message.msg_id);
+                                AddTextParameter(command, "final_message_id", data_zalo.message?.msg_id);
                                 AddTextParameter(command, "final_user_id", final_user_id);
                                 AddTextParameter(command, "final_oa_id", final_oa_id);
                                 Npgsql.NpgsqlDataAdapter da = new Npgsql.NpgsqlDataAdapter(command);
