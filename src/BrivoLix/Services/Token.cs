@@ -28,8 +28,7 @@ namespace BrivoLix.Services
         {
             try
             {
-                var values = EncryptProvider.AESEncrypt(srcString, configuration["Token:key2"], configuration["Token:key1"]);
-                return values;
+                return EncryptProvider.AESEncrypt(srcString, configuration["Token:key2"], configuration["Token:key1"]);
             }
             catch (Exception)
             {
@@ -40,8 +39,7 @@ namespace BrivoLix.Services
         {
             try
             {
-                var values = EncryptProvider.AESDecrypt(encryptedStr, configuration["Token:key2"], configuration["Token:key1"]);
-                return values;
+                return EncryptProvider.AESDecrypt(encryptedStr, configuration["Token:key2"], configuration["Token:key1"]);
             }
             catch (Exception)
             {
@@ -161,15 +159,12 @@ namespace BrivoLix.Services
                 }
 
                 var json_array = info.ToObject<dynamic>();
-                var Username = Convert.ToString(json_array.Username);
-
-                string username = Username;
+                string username = Convert.ToString(json_array.Username);
                 if (String.IsNullOrWhiteSpace(username))
                 {
                     return false;
                 }
-                var Password = Convert.ToString(json_array.Password);
-                string password = Password;
+                string password = Convert.ToString(json_array.Password);
                 if (String.IsNullOrWhiteSpace(password))
                 {
                     return false;

@@ -105,10 +105,10 @@ namespace BrivoLix.Soap
                     Log.Information($"return Status.InvalidAgent");
                     return Status.InvalidAgent;
                 }
-                Trunk o = RanDomDauSo(extensionAndTrunk.dauso);
-                if (o == null)
+                Trunk trunk = RanDomDauSo(extensionAndTrunk.dauso);
+                if (trunk == null)
                 {
-                    o = new Trunk
+                    trunk = new Trunk
                     {
                         c_trunk = configuration["Trunk"]
                     };
@@ -126,7 +126,7 @@ namespace BrivoLix.Soap
                 {
                     agent_login = AgentLogin.Trim(),
                     extension = extensionAndTrunk.ext,
-                    destination_phone_number = string.Format("{0}{1}+{2}+{3}", o.c_trunk, phone, CustomerCode, AccountCode),
+                    destination_phone_number = string.Format("{0}{1}+{2}+{3}", trunk.c_trunk, phone, CustomerCode, AccountCode),
                     destination_phone_type = Targets[0].phoneTypeID
                 };
                 rabbitMQ_Utils.SendMessageToExchange(new { command = "dial", data = dialLog }.ToJsonString(), extensionAndTrunk.ext);
@@ -166,10 +166,10 @@ namespace BrivoLix.Soap
                     Log.Information($"return Status.InvalidAgent");
                     return Status.InvalidAgent;
                 }
-                Trunk o = RanDomDauSo(extensionAndTrunk.dauso);
-                if (o == null)
+                Trunk trunk = RanDomDauSo(extensionAndTrunk.dauso);
+                if (trunk == null)
                 {
-                    o = new Trunk
+                    trunk = new Trunk
                     {
                         c_trunk = configuration["Trunk"]
                     };
@@ -187,7 +187,7 @@ namespace BrivoLix.Soap
                 {
                     agent_login = dialRequest.AgentLogin.Trim(),
                     extension = extensionAndTrunk.ext,
-                    destination_phone_number = string.Format("{0}{1}+{2}+{3}", o.c_trunk, phone, dialRequest.CustomerCode, dialRequest.AccountCode),
+                    destination_phone_number = string.Format("{0}{1}+{2}+{3}", trunk.c_trunk, phone, dialRequest.CustomerCode, dialRequest.AccountCode),
                     destination_phone_type = dialRequest.Targets[0].phoneTypeID
                 };
                 rabbitMQ_Utils.SendMessageToExchange(new { command = "dial", data = dialLog }.ToJsonString(), extensionAndTrunk.ext);
@@ -212,12 +212,11 @@ namespace BrivoLix.Soap
                     int randomN = random.Next(count);
                     if (randomN == 0)
                     {
-                        trunk = (trunks.OrderBy(x => x.c_trunk).FirstOrDefault());
+                        trunk = trunks.OrderBy(x => x.c_trunk).FirstOrDefault();
                     }
                     else
                     {
-                        var trunk1 = trunks.OrderBy(x => x.c_trunk).Skip(randomN).Take(1);
-                        trunk = trunk1.FirstOrDefault();
+                        trunk = trunks.OrderBy(x => x.c_trunk).Skip(randomN).Take(1).FirstOrDefault();
                     }
                     return trunk;
                 }
@@ -249,14 +248,13 @@ namespace BrivoLix.Soap
                         status = Status.InvalidCredentials
                     };
                 }
-                DateTime now2 = DateTime.Now.AddDays(1.0);
-                string? s = new { Username = username, Password = password, expiration = now2 }.ToJsonString();
-                string token = token_sevice.EncryptString(s) ?? throw new InvalidOperationException("token cannot be encrypted");
+                DateTime expiration = DateTime.Now.AddDays(1.0);
+                string token = token_sevice.EncryptString(new { Username = username, Password = password, expiration = expiration }.ToJsonString()) ?? throw new InvalidOperationException("token cannot be encrypted");
                 Log.Information("Passed. Return token");
                 return new TokenReply
                 {
                     token = token,
-                    expiration = now2.ToUniversalTime().ToString(),
+                    expiration = expiration.ToUniversalTime().ToString(),
                     status = Status.Ok
                 };
             }

@@ -14,9 +14,7 @@ namespace BrivoLix.Services.dashboard
 
             byte[] e_string = Convert.FromBase64String(encrypted_string);
 
-            string passphrase = DecryptStringFromBytes(e_string, _key, _iv);
-
-            return passphrase;
+            return DecryptStringFromBytes(e_string, _key, _iv);
         }
 
         private static string DecryptStringFromBytes(byte[] cipherText, byte[] key, byte[] iv)

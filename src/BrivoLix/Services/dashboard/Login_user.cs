@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Microsoft.Extensions.Configuration;
-using static BrivoLix.Services.dashboard.Login_user;
 using Newtonsoft.Json;
 
 namespace BrivoLix.Services.dashboard
@@ -38,7 +37,7 @@ namespace BrivoLix.Services.dashboard
                 if (user_Data.user_name == configuration["dashboard_user:name"] && password == configuration["dashboard_user:password"])
                 {
                     return true;
-                };
+                }
             }
             catch (Exception e)
             {
