@@ -21,9 +21,9 @@ public class APIController : ControllerBase
 
     public IConfiguration Configuration { get; }
 
-    public APIController(IConfiguration Configuration1)
+    public APIController(IConfiguration configuration)
     {
-        Configuration = Configuration1;
+        Configuration = configuration;
     }
 
 

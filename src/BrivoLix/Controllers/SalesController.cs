@@ -29,9 +29,9 @@ namespace BrivoLix.Controllers
     public class SalesController : Controller
     {
         public IConfiguration Configuration { get; }
-        public SalesController(IConfiguration Configuration1)
+        public SalesController(IConfiguration configuration)
         {
-            Configuration = Configuration1;
+            Configuration = configuration;
         }
         public IActionResult Index()
         {
@@ -48,8 +48,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sendQueue: json=" + JsonConvert.SerializeObject(data));
                     Configure_RabbitMQ rb = new Configure_RabbitMQ(Configuration);
@@ -77,8 +77,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sendQueue: name=" + name + "; json=" + JsonConvert.SerializeObject(data));
                     Configure_RabbitMQ rb = new Configure_RabbitMQ(Configuration);
@@ -107,8 +107,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     string _data = JsonConvert.SerializeObject(data);
                     Log.Warning("getContactInfo: json=" + _data);
@@ -136,8 +136,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sms: json=" + JsonConvert.SerializeObject(data));
                     QuanLy quanly = new QuanLy(Configuration);
@@ -162,8 +162,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("sms_run: json=" + JsonConvert.SerializeObject(data));
                     QuanLy quanly = new QuanLy(Configuration);
@@ -205,8 +205,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("Social: json=" + JsonConvert.SerializeObject(data));
                     DatabaseConfigure db = new DatabaseConfigure(Configuration);
@@ -242,8 +242,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("Social: json=" + JsonConvert.SerializeObject(data));
                     OUT_CodeEmail output = new OUT_CodeEmail();
@@ -388,8 +388,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning("getAccounts: customerId=" + customerId);
                     string rs_null = @"[ { ""accountNo"": """", ""accountName"": """", ""productType"": """", ""productCode"": """", ""productName"": """", ""status"": """", ""acInactStatus"": """", ""finStatus"": """", ""joinAccount"": """", ""currency"": """", ""balance"": """", ""availBalance"":"""", ""openDate"": """", ""expireDate"": """", ""interest"": """", ""poscode"": """", ""posName"": """" } ]";
@@ -406,8 +406,8 @@ namespace BrivoLix.Controllers
                         }
                         else
                         {
-                            string rs_shuwa = @"[ { ""accountNo"": """", ""accountName"": " + JsonConvert.ToString(rs.message) + @", ""productType"": """", ""productCode"": """", ""productName"": """", ""status"": """", ""acInactStatus"": """", ""finStatus"": """", ""joinAccount"": """", ""currency"": """", ""balance"": """", ""availBalance"":"""", ""openDate"": """", ""expireDate"": """", ""interest"": """", ""poscode"": """", ""posName"": """" } ]";
-                            return Ok(rs_shuwa);
+                            string rs_message = @"[ { ""accountNo"": """", ""accountName"": " + JsonConvert.ToString(rs.message) + @", ""productType"": """", ""productCode"": """", ""productName"": """", ""status"": """", ""acInactStatus"": """", ""finStatus"": """", ""joinAccount"": """", ""currency"": """", ""balance"": """", ""availBalance"":"""", ""openDate"": """", ""expireDate"": """", ""interest"": """", ""poscode"": """", ""posName"": """" } ]";
+                            return Ok(rs_message);
                         }
                     }
                     else
@@ -434,8 +434,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     string rs_null = @"{ ""isSuccess"": false, ""code"": 0, ""message"": """", ""result"": null }";
                     QuanLy quanly = new QuanLy(Configuration);
@@ -486,8 +486,8 @@ namespace BrivoLix.Controllers
             Response.Headers.Add("Access-Control-Allow-Credentials", "true");
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     string rs_null = @"[ { ""transDate"": """", ""debitOrCredit"": """", ""debitAmount"": """", ""creditAmount"": """", ""refNo"": """", ""transRemark"": """", ""posCode"": """", ""posName"": """", ""customerName"": """", ""accountNo"": """", ""usableAmount"": """", ""approvalDate"": """", ""transNo"": """", ""posCodeTrans"": """", ""currAmount"": """" } ]";
                     if (string.IsNullOrEmpty(g)) { return Ok(rs_null); }
@@ -506,8 +506,8 @@ namespace BrivoLix.Controllers
                         }
                         else
                         {
-                            string rs_shuwa = @"[ { ""transDate"": """", ""debitOrCredit"": """", ""debitAmount"": """", ""creditAmount"": """", ""refNo"": """", ""transRemark"": """", ""posCode"": """", ""posName"": """", ""customerName"": " + JsonConvert.ToString(rs.message) + @", ""accountNo"": """", ""usableAmount"": """", ""approvalDate"": """", ""transNo"": """", ""posCodeTrans"": """", ""currAmount"": """" } ]";
-                            return Ok(rs_shuwa);
+                            string rs_message = @"[ { ""transDate"": """", ""debitOrCredit"": """", ""debitAmount"": """", ""creditAmount"": """", ""refNo"": """", ""transRemark"": """", ""posCode"": """", ""posName"": """", ""customerName"": " + JsonConvert.ToString(rs.message) + @", ""accountNo"": """", ""usableAmount"": """", ""approvalDate"": """", ""transNo"": """", ""posCodeTrans"": """", ""currAmount"": """" } ]";
+                            return Ok(rs_message);
                         }
                     }
                     else
@@ -535,8 +535,8 @@ namespace BrivoLix.Controllers
             Guid guid = Guid.NewGuid();
             try
             {
-                var A = this.HttpContext.Request.Headers["Authorization"];
-                if (A == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
+                var authorization = this.HttpContext.Request.Headers["Authorization"];
+                if (authorization == "Basic " + CoreModel.Base64Encode(Configuration["Authorization_Sales:Username"] + ":" + Configuration["Authorization_Sales:Password"]))
                 {
                     Log.Warning($"getObject: {guid} code={code}; data={JsonConvert.SerializeObject(data)}");
                     if (string.IsNullOrEmpty(code)) { return StatusCode(403, new _ERROR("4", "Fail code 1.")); }
@@ -544,8 +544,7 @@ namespace BrivoLix.Controllers
                     DatabaseConfigure db = new DatabaseConfigure(Configuration);
                     OutCodeObject _codeObj = db.getCodeObject(code);
                     Log.Warning($"getObject: {guid} code={code}; codeObj={JsonConvert.SerializeObject(new { _codeObj?.type, _codeObj?.query, _codeObj?.temp })}");
-                    string cvc = "";
-                    string joinedData = string.Join(cvc, ((JObject)data).Properties().Select(p => $"{p.Value}"));
+                    string joinedData = string.Join("", ((JObject)data).Properties().Select(p => $"{p.Value}"));
                     if (_codeObj == null || string.IsNullOrEmpty(_codeObj.query) || string.IsNullOrEmpty(_codeObj.temp))
                     {
                         return StatusCode(403, new _ERROR("4", "Fail code 2."));
@@ -647,20 +646,20 @@ namespace BrivoLix.Controllers
                             }
                         }
 
-                        Dictionary<string, JObject> likeDict = new Dictionary<string, JObject>();
+                        Dictionary<string, JObject> oracleDict = new Dictionary<string, JObject>();
                         foreach (var item in rsoda)
                         {
                             if (item.TryGetValue("CUSTOMER_NO", out JToken customerId))
                             {
-                                likeDict[customerId.ToString()] = item;
+                                oracleDict[customerId.ToString()] = item;
                             }
                         }
-                        Dictionary<string, JObject> puttDict = new Dictionary<string, JObject>();
+                        Dictionary<string, JObject> mysqlDict = new Dictionary<string, JObject>();
                         foreach (var item in rsms)
                         {
                             if (item.TryGetValue("CUSTOMER_NO", out JToken customerId))
                             {
-                                puttDict[customerId.ToString()] = item;
+                                mysqlDict[customerId.ToString()] = item;
                             }
                         }
                         List<JObject> mergedList = new List<JObject>();
@@ -668,19 +667,19 @@ namespace BrivoLix.Controllers
                         {
                             if (item.TryGetValue("CUSTOMER_NO", out JToken customerId))
                             {
-                                if (puttDict.TryGetValue(customerId.ToString(), out JObject puttItem))
+                                if (mysqlDict.TryGetValue(customerId.ToString(), out JObject mysqlItem))
                                 {
-                                    item["c_so_dien_thoai_da_goi"] = puttItem["c_so_dien_thoai_da_goi"];
+                                    item["c_so_dien_thoai_da_goi"] = mysqlItem["c_so_dien_thoai_da_goi"];
                                 }
                             }
                             mergedList.Add(item);
                         }
-                        foreach (var puttItem in rsms)
+                        foreach (var mysqlItem in rsms)
                         {
-                            if (puttItem.TryGetValue("CUSTOMER_NO", out JToken customerId) &&
-                                !likeDict.ContainsKey(customerId.ToString()))
+                            if (mysqlItem.TryGetValue("CUSTOMER_NO", out JToken customerId) &&
+                                !oracleDict.ContainsKey(customerId.ToString()))
                             {
-                                mergedList.Add(puttItem);
+                                mergedList.Add(mysqlItem);
                             }
                         }
 

@@ -189,7 +189,7 @@ namespace BrivoLix.Services
         }
         public string GetDataContact(int Draw, int so_dong_tren_trang, string loai_kh, string cif, string ten_kh, string ma_so_thue, string so_dien_thoai, string email, string ticket, string list_cif)
         {
-            string RE = "{\"data\":[],\"recordsTotal\":0,\"recordsFiltered\":0}";
+            string result = "{\"data\":[],\"recordsTotal\":0,\"recordsFiltered\":0}";
             try
             {
                 string conn = configuration["ConnectionStrings:JogetContext"];
@@ -222,7 +222,7 @@ namespace BrivoLix.Services
                             string total = dt.Rows[0][0].ToString();
 
                             string json = Newtonsoft.Json.JsonConvert.SerializeObject(dt);
-                            RE = $"{{\"data\":{ Newtonsoft.Json.JsonConvert.SerializeObject(dt) },\"recordsTotal\":{total},\"recordsFiltered\":{total}}}";
+                            result = $"{{\"data\":{json},\"recordsTotal\":{total},\"recordsFiltered\":{total}}}";
                         }
                     }
                     connection.Close();
@@ -232,7 +232,7 @@ namespace BrivoLix.Services
             {
                 Log.Error("Loi GetDataContact  " + ex.ToString());
             }
-            return RE;
+            return result;
         }
         public List<string> GetCIFByTicket(string ticketId, List<string> lis_contact)
         {

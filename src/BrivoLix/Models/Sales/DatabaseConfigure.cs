@@ -19,9 +19,9 @@ namespace BrivoLix.Models.Sales
     {
         public IConfiguration Configuration { get; }
 
-        public DatabaseConfigure(IConfiguration Configuration1)
+        public DatabaseConfigure(IConfiguration configuration)
         {
-            this.Configuration = Configuration1;
+            this.Configuration = configuration;
         }
 
         public QueueModels getQueue(string id, string type)
@@ -46,8 +46,7 @@ namespace BrivoLix.Models.Sales
                     var rs = (string)comm.ExecuteScalar();
                     if (!string.IsNullOrEmpty(rs))
                     {
-                        var dataDeserialized = JsonConvert.DeserializeObject<QueueModels>(rs);
-                        return dataDeserialized;
+                        return JsonConvert.DeserializeObject<QueueModels>(rs);
                     }
 
                 }
@@ -300,7 +299,6 @@ namespace BrivoLix.Models.Sales
             try
             {
                 List<CodeEmail> data_out = new List<CodeEmail>();
-                string json = "[" + JsonConvert.SerializeObject(data) + "]";
                 MySqlConnection conn = new MySqlConnection();
                 conn.ConnectionString = Configuration["ConnectionStrings:JogetContext"];
                 try
@@ -371,7 +369,6 @@ namespace BrivoLix.Models.Sales
         {
             try
             {
-                List<CodeEmail> data_out = new List<CodeEmail>();
                 MySqlConnection conn = new MySqlConnection();
                 conn.ConnectionString = Configuration["ConnectionStrings:JogetContext"];
                 try
@@ -388,9 +385,7 @@ namespace BrivoLix.Models.Sales
                         {
                             while (reader.Read())
                             {
-                                string output = reader.GetString(0);
-                                dynamic data = JObject.Parse(output);
-                                return data;
+                                return JObject.Parse(reader.GetString(0));
                             }
                             reader.NextResult();
                         }
@@ -417,7 +412,6 @@ namespace BrivoLix.Models.Sales
         {
             try
             {
-                List<string> data_out = new List<string>();
                 MySqlConnection conn = new MySqlConnection();
                 conn.ConnectionString = Configuration["ConnectionStrings:JogetContext"];
                 try
@@ -559,7 +553,7 @@ namespace BrivoLix.Models.Sales
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
                             var propertyName = reader.GetName(i);
-                            var value = reader.IsDBNull(i) ? (object)null : reader.GetValue(i);
+                            var value = reader.IsDBNull(i) ? null : reader.GetValue(i);
 
                             expando[propertyName] = value;
                         }
@@ -594,7 +588,7 @@ namespace BrivoLix.Models.Sales
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
                             var propertyName = reader.GetName(i);
-                            var value = reader.IsDBNull(i) ? (object)null : reader.GetValue(i);
+                            var value = reader.IsDBNull(i) ? null : reader.GetValue(i);
                             expando[propertyName] = value;
                         }
                         objectData.Add(JObject.FromObject(expando));
@@ -661,7 +655,7 @@ namespace BrivoLix.Models.Sales
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
                         var propertyName = reader.GetName(i);
-                        var value = reader.IsDBNull(i) ? (object)null : reader.GetValue(i);
+                        var value = reader.IsDBNull(i) ? null : reader.GetValue(i);
                         expando[propertyName] = value;
                     }
                     objectData.Add(JObject.FromObject(expando));
@@ -694,7 +688,7 @@ namespace BrivoLix.Models.Sales
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
                             var propertyName = reader.GetName(i);
-                            var value = reader.IsDBNull(i) ? (object)null : reader.GetValue(i);
+                            var value = reader.IsDBNull(i) ? null : reader.GetValue(i);
                             expando[propertyName] = value;
                         }
                         objectData.Add(JObject.FromObject(expando));
@@ -734,7 +728,7 @@ namespace BrivoLix.Models.Sales
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
                                     var propertyName = reader.GetName(i);
-                                    var value = reader.IsDBNull(i) ? (object)null : reader.GetValue(i);
+                                    var value = reader.IsDBNull(i) ? null : reader.GetValue(i);
                                     expando[propertyName] = value;
                                 }
 
@@ -804,7 +798,7 @@ namespace BrivoLix.Models.Sales
                                 for (int i = 0; i < reader.FieldCount; i++)
                                 {
                                     var propertyName = reader.GetName(i);
-                                    var value = reader.IsDBNull(i) ? (object)null : reader.GetValue(i);
+                                    var value = reader.IsDBNull(i) ? null : reader.GetValue(i);
                                     expando[propertyName] = value;
                                 }
 

@@ -23,7 +23,7 @@ namespace ValreTor.Models.Sales
             {
                 // The hostname setting may list several brokers separated by semicolons; the
                 // connection tries them as one endpoint list.
-                var hostName = Configuration["RabbitMQ:Hostname"].ToString().Split(';').ToList();
+                var hostName = Configuration["RabbitMQ:Hostname"].Split(';').ToList();
                 var factory = new ConnectionFactory() { Port = int.Parse(Configuration["RabbitMQ:Port"]) };
                 if (!string.IsNullOrEmpty(Configuration["RabbitMQ:UserName"]) && !string.IsNullOrEmpty(Configuration["RabbitMQ:Password"]))
                 {
@@ -41,7 +41,7 @@ namespace ValreTor.Models.Sales
                         // The empty exchange is the default exchange, which routes by queue name.
                         channel.BasicPublish(exchange: "", routingKey: queue, basicProperties: null, body: body);
 
-                        channel.BasicQos(prefetchSize: 0, prefetchCount: Convert.ToUInt16(10), global: false);
+                        channel.BasicQos(prefetchSize: 0, prefetchCount: 10, global: false);
 
                     }
                 }
