@@ -43,12 +43,12 @@ namespace AquaDashboardV2.Controllers
                             {
                                 int tongSoLuong = return_Client.agent_data_list.Count;
                                 dashboard_user_kq user_Kq = new dashboard_user_kq();
-                                user_Kq.slg_user =(double)return_Client.agent_data_list.Count;
-                                user_Kq.slg_user_Busy =(double)return_Client.agent_data_list.Where(x => x.c_statusname == "Đang Nhận Cuộc Gọi").Count();
-                                user_Kq.slg_user_available =(double)return_Client.agent_data_list.Where(x => x.c_statusname == "Sẵn sàng").Count();
-                                user_Kq.slg_user_Outbound =(double) return_Client.agent_data_list.Where(x => x.c_statusname == "Outbound").Count();
-                                user_Kq.slg_user_not_Available = (double)return_Client.agent_data_list.Where(x => x.c_statusname == "Không sẵn sàng").Count();
-                                user_Kq.slg_user_Logout = (double)return_Client.agent_data_list.Where(x => x.c_statusname == "Logout").Count();
+                                user_Kq.slg_user = return_Client.agent_data_list.Count;
+                                user_Kq.slg_user_Busy = return_Client.agent_data_list.Where(x => x.c_statusname == "Đang Nhận Cuộc Gọi").Count();
+                                user_Kq.slg_user_available = return_Client.agent_data_list.Where(x => x.c_statusname == "Sẵn sàng").Count();
+                                user_Kq.slg_user_Outbound = return_Client.agent_data_list.Where(x => x.c_statusname == "Outbound").Count();
+                                user_Kq.slg_user_not_Available = return_Client.agent_data_list.Where(x => x.c_statusname == "Không sẵn sàng").Count();
+                                user_Kq.slg_user_Logout = return_Client.agent_data_list.Where(x => x.c_statusname == "Logout").Count();
                                 return_Client.mysql_dashboard_user_kq = user_Kq;
                                 return_Client.mysql_dashboard_user_kq.slg_user_available_tyle =  Math.Round((double)(return_Client.mysql_dashboard_user_kq.slg_user_available*100/ tongSoLuong),2);
                                 return_Client.mysql_dashboard_user_kq.slg_user_Busy_tyle = Math.Round((double)(return_Client.mysql_dashboard_user_kq.slg_user_Busy * 100 / tongSoLuong),2);
@@ -93,11 +93,11 @@ namespace AquaDashboardV2.Controllers
                         if (queue_data_list.mysql_dashboard_user_kq.slg_user > 0)
                         {
                             double tongSoLuong = queue_data_list.mysql_dashboard_user_kq.slg_user.Value;
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_available_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_available.GetValueOrDefault() * 100 / tongSoLuong),2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_Busy_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Busy.GetValueOrDefault() * 100 / tongSoLuong), 2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound.GetValueOrDefault() * 100 / tongSoLuong), 2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available.GetValueOrDefault() * 100 / tongSoLuong), 2);
-                            queue_data_list.mysql_dashboard_user_kq.slg_user_Logout_tyle = Math.Round((double)(queue_data_list.mysql_dashboard_user_kq.slg_user_Logout.GetValueOrDefault() * 100 / tongSoLuong), 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_available_tyle = Math.Round(queue_data_list.mysql_dashboard_user_kq.slg_user_available.GetValueOrDefault() * 100 / tongSoLuong, 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_Busy_tyle = Math.Round(queue_data_list.mysql_dashboard_user_kq.slg_user_Busy.GetValueOrDefault() * 100 / tongSoLuong, 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound_tyle = Math.Round(queue_data_list.mysql_dashboard_user_kq.slg_user_Outbound.GetValueOrDefault() * 100 / tongSoLuong, 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available_tyle = Math.Round(queue_data_list.mysql_dashboard_user_kq.slg_user_not_Available.GetValueOrDefault() * 100 / tongSoLuong, 2);
+                            queue_data_list.mysql_dashboard_user_kq.slg_user_Logout_tyle = Math.Round(queue_data_list.mysql_dashboard_user_kq.slg_user_Logout.GetValueOrDefault() * 100 / tongSoLuong, 2);
                         }  
                     }   
                     global_data.ListQueueData = queue_data_list;
