@@ -75,12 +75,12 @@ namespace BrivoLix.Controllers
                     return BadRequest(data.url + " no such file");
                 }
 
-                var output_file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
-                System.IO.File.Copy(data.url, output_file);
+                var csv_file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+                System.IO.File.Copy(data.url, csv_file);
                 var json_string = "[]";
                 try
                 {
-                    using (var reader = new StreamReader(output_file))
+                    using (var reader = new StreamReader(csv_file))
                     using (var csv = new CsvReader(reader, CultureInfo.InvariantCulture, false))
                     {
                         var options = new JsonSerializerOptions
@@ -94,7 +94,7 @@ namespace BrivoLix.Controllers
                 }
                 finally
                 {
-                    System.IO.File.Delete(output_file);
+                    System.IO.File.Delete(csv_file);
                 }
                 var retry = 5;
                 var db_ok = false;

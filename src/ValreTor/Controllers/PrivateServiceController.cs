@@ -480,7 +480,7 @@ namespace ValreTor.Controllers
                 if (AuthHeader == "Basic " + CoreModel.Base64Encode(Configuration["private_service:Username"].ToString() + ":" + Configuration["private_service:Password"].ToString()))
                 {
 
-                    string query_result = ConnectDataPostgree.InsertZaloResultReply(id_message: infor_message.id_message, id_user: infor_message.result_reply, Configuration["connect_database_omni_channel"].ToString());
+                    string query_result = ConnectDataPostgree.InsertZaloResultReply(id_message: infor_message.id_message, result_reply: infor_message.result_reply, Configuration["connect_database_omni_channel"].ToString());
 
                     result.query_code = 0;
                     result.query_result = query_result;

@@ -37,7 +37,6 @@ namespace ZaloConsole.Model.PrivateService
                 if (!string.IsNullOrEmpty(app_id))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = connect_database;
                     string sttquery_select = @"
         SELECT stt, oa_id, app_id, update_time, access_token, refresh_token, 
                secret_key
@@ -45,7 +44,7 @@ namespace ZaloConsole.Model.PrivateService
 
          ";
          
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connect_database))
                     {
                         // A new connection is always closed at this point, so the check always
                         // opens it. The using block disposes the connection even when Fill throws.
@@ -100,7 +99,6 @@ namespace ZaloConsole.Model.PrivateService
                 if (!string.IsNullOrEmpty(id_ticket))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     string sttquery_select = @"
         SELECT id_ticket, id_message_max
           FROM public.fd_message_ticket where id_ticket = @id_ticket order by update_time desc
@@ -108,7 +106,7 @@ namespace ZaloConsole.Model.PrivateService
 
          ";
  
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -155,7 +153,6 @@ namespace ZaloConsole.Model.PrivateService
                 if (!string.IsNullOrEmpty(app_id))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = connect_database;
                     string sttquery_update = @"
         UPDATE public.zalo_oa
            SET  update_time=now(), access_token=@access_token, refresh_token=@refresh_token 
@@ -163,7 +160,7 @@ namespace ZaloConsole.Model.PrivateService
 
          ";
     
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connect_database))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -205,7 +202,6 @@ namespace ZaloConsole.Model.PrivateService
                 if (!string.IsNullOrEmpty(id_ticket))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     // Round-trips the ticket id through a 64-bit integer, so "00123" is sent as
                     // "123". A non-numeric or out-of-range id throws here, and the catch below
                     // turns that into a false result.
@@ -219,7 +215,7 @@ namespace ZaloConsole.Model.PrivateService
 
          ";
 
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -275,13 +271,12 @@ namespace ZaloConsole.Model.PrivateService
                 if (!string.IsNullOrEmpty(id_ticket))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     string sttquery_select = @"
         select * from public.insert_message_last_of_ticket(@id_ticket,@id_message);
 
          ";
 
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -325,8 +320,7 @@ namespace ZaloConsole.Model.PrivateService
             try
             {
                 Log.Information("PostgreeInsertFreshChatIdV2 --> INPUT --> conversation_id: " + conversation_id + ", interaction_id: " + interaction_id);
-                string connectionsString = connect_string;
-                using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connect_string))
                 {
                     connection.Open();
                     string queryString = @"INSERT INTO public.social_chat(id_converstation, id_interaction, start_time_no, channel_id, app_id, user_id) VALUES (@conversation_id, @interaction_id, @start_time_no,@channel_id,@app_id,@user_id)";
@@ -357,10 +351,10 @@ namespace ZaloConsole.Model.PrivateService
 
         /// <summary>
         /// Records a reply result through omni_channel_zalo_insert_result_reply_zalo and returns
-        /// the function's text. An empty message id skips the call, and id_user may be empty
+        /// the function's text. An empty message id skips the call, and result_reply may be empty
         /// because the helper sends "" for null.
         /// </summary>
-        public static string InsertZaloResultReply(string id_message, string id_user, string DataConnect_string)
+        public static string InsertZaloResultReply(string id_message, string result_reply, string DataConnect_string)
         {
             string result = "";
             try
@@ -368,16 +362,15 @@ namespace ZaloConsole.Model.PrivateService
                 if (!string.IsNullOrEmpty(id_message))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     string sttquery_select = @"
         SELECT public.omni_channel_zalo_insert_result_reply_zalo(
             @id_message,
-            @id_user
+            @result_reply
         );
 
          ";
 
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -387,7 +380,7 @@ namespace ZaloConsole.Model.PrivateService
                             command.CommandText = sttquery_select;
                             command.CommandType = System.Data.CommandType.Text;
                             AddTextParameter(command, "id_message", id_message);
-                            AddTextParameter(command, "id_user", id_user);
+                            AddTextParameter(command, "result_reply", result_reply);
                             Npgsql.NpgsqlDataAdapter da = new Npgsql.NpgsqlDataAdapter(command);
                             da.Fill(RS_Detail);
                         }
@@ -399,7 +392,7 @@ namespace ZaloConsole.Model.PrivateService
                         string rs_query = RS_Detail.Rows[0][0].ToString();
                         if (!string.IsNullOrEmpty(rs_query))
                         {
-                            Log.Information($"InsertZaloResultReply --> id_message: {id_message}, id_user: {id_user} --> result: {rs_query}");
+                            Log.Information($"InsertZaloResultReply --> id_message: {id_message}, result_reply: {result_reply} --> result: {rs_query}");
                             result = rs_query;
                         }
                     }
@@ -407,7 +400,7 @@ namespace ZaloConsole.Model.PrivateService
             }
             catch (Exception ex)
             {
-                Log.Error($"InsertZaloResultReply -->  id_message: {id_message}, id_user: {id_user} --> ERROR --> EXCEPTION --> Message: {ex.Message}");
+                Log.Error($"InsertZaloResultReply -->  id_message: {id_message}, result_reply: {result_reply} --> ERROR --> EXCEPTION --> Message: {ex.Message}");
             }
             return result;
         }
@@ -424,7 +417,6 @@ namespace ZaloConsole.Model.PrivateService
                 if (!string.IsNullOrEmpty(id_message))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     string sttquery_select = @"
 SELECT public.omni_channel_zalo_check_id_message(
     @id_message
@@ -433,7 +425,7 @@ SELECT public.omni_channel_zalo_check_id_message(
                            
  ";
 
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -484,7 +476,6 @@ SELECT public.omni_channel_zalo_check_id_message(
                 if (!string.IsNullOrEmpty(oa_id))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     string sttquery_select = @"
         SELECT stt, oa_id, app_id, update_time, access_token, refresh_token, 
                secret_key
@@ -493,7 +484,7 @@ SELECT public.omni_channel_zalo_check_id_message(
          ";
                    
 
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -548,7 +539,6 @@ SELECT public.omni_channel_zalo_check_id_message(
             try
             {
                 DataTable RS_Detail = new DataTable();
-                string connectionsString = DataConnect_string;
                 string sttquery_select = @"
         SELECT stt, oa_id, app_id, update_time, access_token, refresh_token, 
                secret_key, time_expires_in, notification_private
@@ -558,7 +548,7 @@ SELECT public.omni_channel_zalo_check_id_message(
          ";
                    
 
-                using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                 {
                     if (connection.State != System.Data.ConnectionState.Open)
                         connection.Open();
@@ -608,7 +598,6 @@ SELECT public.omni_channel_zalo_check_id_message(
             try
             {
                 DataTable RS_Detail = new DataTable();
-                string connectionsString = DataConnect_string;
                 string sttquery_select = @"
         SELECT stt, oa_id, app_id, update_time, access_token, refresh_token, 
                secret_key
@@ -616,7 +605,7 @@ SELECT public.omni_channel_zalo_check_id_message(
 
          ";
 
-                using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                 {
                     if (connection.State != System.Data.ConnectionState.Open)
                         connection.Open();
@@ -671,7 +660,6 @@ SELECT public.omni_channel_zalo_check_id_message(
                 if (information_oa != null)
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     string sttquery_select = @"
         SELECT public.omni_channel_zalo_insert_or_update_oa_token(
             @oa_id,
@@ -684,7 +672,7 @@ SELECT public.omni_channel_zalo_check_id_message(
 
          ";
 
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -738,34 +726,33 @@ SELECT public.omni_channel_zalo_check_id_message(
                 Log.Information("GetMessageWithIdMessageFromDB --> message_id: " + message_id);
                 if (!string.IsNullOrEmpty(message_id))
                 {
-                    string sttquery_update = @"
+                    string sttquery_select = @"
  select  row_to_json(d)  from (
 SELECT * FROM public.zalo_message_webhook where final_message_id = @message_id order by final_update_time desc limit 1 
 ) d ;";
                    
-                    DataTable rs_douplicate = new DataTable();
-                    string connectionsString = DataConnect_string;
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    DataTable RS_Detail = new DataTable();
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
                         using (Npgsql.NpgsqlCommand command = connection.CreateCommand())
                         {
                             command.CommandTimeout = 100000000;
-                            command.CommandText = sttquery_update;
+                            command.CommandText = sttquery_select;
                             command.CommandType = System.Data.CommandType.Text;
                             AddTextParameter(command, "message_id", message_id);
                             Npgsql.NpgsqlDataAdapter da = new Npgsql.NpgsqlDataAdapter(command);
-                            da.Fill(rs_douplicate);
+                            da.Fill(RS_Detail);
                         }
                         if (connection.State != System.Data.ConnectionState.Closed)
                             connection.Close();
                     }
-                    Log.Information("GetMessageWithIdMessageFromDB --> query_string: " + sttquery_update);
-                    if (rs_douplicate.Rows.Count > 0)
+                    Log.Information("GetMessageWithIdMessageFromDB --> query_string: " + sttquery_select);
+                    if (RS_Detail.Rows.Count > 0)
                     {
-                        string rs_query = rs_douplicate.Rows[0][0].ToString();
-                        Log.Information("GetMessageWithIdMessageFromDB --> query_string: " + sttquery_update + " --> kq_query_database: " + rs_query);
+                        string rs_query = RS_Detail.Rows[0][0].ToString();
+                        Log.Information("GetMessageWithIdMessageFromDB --> query_string: " + sttquery_select + " --> kq_query_database: " + rs_query);
                         result = rs_query;
                     }
                     else
@@ -847,7 +834,6 @@ SELECT * FROM public.zalo_message_webhook where final_message_id = @message_id o
                             Log.Error("InsertWebhookZalo --> data_zalo.message is null");
                         }
                         DataTable RS_Detail = new DataTable();
-                        string connectionsString = DataConnect_string;
                         string query = @"
 INSERT INTO public.zalo_message_webhook(
              event_name, app_id, sender_id, recipient_id, message_quote_msg_id, 
@@ -860,7 +846,7 @@ INSERT INTO public.zalo_message_webhook(
  ";
 
 
-                        using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                        using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                         {
                             if (connection.State != System.Data.ConnectionState.Open)
                                 connection.Open();
@@ -923,7 +909,6 @@ INSERT INTO public.zalo_message_webhook(
                 if (!string.IsNullOrEmpty(id_user) && !string.IsNullOrEmpty(id_oa))
                 {
                     DataTable RS_Detail = new DataTable();
-                    string connectionsString = DataConnect_string;
                     string query = @"
 SELECT public.omni_channel_zalo_get_id_message(
     @id_user,@id_oa
@@ -931,7 +916,7 @@ SELECT public.omni_channel_zalo_get_id_message(
 
                            
  ";
-                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(connectionsString))
+                    using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(DataConnect_string))
                     {
                         if (connection.State != System.Data.ConnectionState.Open)
                             connection.Open();
@@ -959,10 +944,10 @@ SELECT public.omni_channel_zalo_get_id_message(
                                 // Expects a comma-separated result and returns its third field.
                                 // For example, "a,b,c" gives "c", while "a,b" is logged as an
                                 // error and yields "".
-                                string[] values2 = rs_query.Split(',');
-                                if (values2.Length > 2)
+                                string[] values = rs_query.Split(',');
+                                if (values.Length > 2)
                                 {
-                                    result = values2[2];
+                                    result = values[2];
                                 }
                                 else
                                 {
