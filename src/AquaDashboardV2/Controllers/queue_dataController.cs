@@ -35,7 +35,7 @@ namespace AquaDashboardV2.Controllers
                     data_post_server return_Client = new data_post_server();
                     if (global_data != null && global_data.ListQueueData != null)
                     {
-                        return_Client = global_data.ListQueueData.ToJsonString().ToObject<data_post_server>();
+                        return_Client = global_data.ListQueueData.ShallowCopy();
                         if (!string.IsNullOrEmpty(phongban))
                         {
                             return_Client.agent_data_list =  global_data.ListQueueData.agent_data_list.Where<agent_data_mysql>(x=>x.c_phong==phongban).ToList();

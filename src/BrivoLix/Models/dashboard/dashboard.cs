@@ -96,6 +96,11 @@ public class data_post_server
     public List<dashboard_q_bieudo_mysql> mysql_dashboard_q_bieudo { get; set; } = new();
     public List<dashboard_q_detail_mysql> mysql_dashboard_q_detail { get; set; } = new();
     public dashboard_user_kq mysql_dashboard_user_kq { get; set; } = new();
+
+    /// <summary>
+    /// A new object holding the same members, so a caller can replace them without changing this one.
+    /// </summary>
+    public data_post_server ShallowCopy() => (data_post_server)MemberwiseClone();
 }
 
 public class dashboard_q_bieudo_cot_mysql
