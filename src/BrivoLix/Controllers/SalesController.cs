@@ -254,11 +254,11 @@ namespace BrivoLix.Controllers
                     {
                         if (i == 0)
                         {
-                            brand += "'" + EscapeSql(data.data[i]) + "'";
+                            brand += "'" + QuanLy.EscapeSql(data.data[i]) + "'";
                         }
                         else
                         {
-                            brand += ",'" + EscapeSql(data.data[i]) + "'";
+                            brand += ",'" + QuanLy.EscapeSql(data.data[i]) + "'";
                         }
                     }
                     List<CodeEmail> lscode = db.sp_su_code_email(brand);
@@ -717,11 +717,6 @@ namespace BrivoLix.Controllers
                 return StatusCode(500, new _ERROR("3", "The server is in maintenance or is temporarily overloaded and cannot process the request."));
             }
 
-        }
-
-        private static string EscapeSql(string value)
-        {
-            return value?.Replace("\\", "\\\\").Replace("'", "''");
         }
 
         private static bool IsUnderBaseUrl(string baseUrl, string url)

@@ -39,6 +39,14 @@ namespace BrivoLix.Models.Sales
         }
 
         /// <summary>
+        /// value for the inside of a quoted SQL literal: backslashes and single quotes doubled.
+        /// </summary>
+        public static string EscapeSql(string value)
+        {
+            return value?.Replace("\\", "\\\\").Replace("'", "''");
+        }
+
+        /// <summary>
         /// The stored query with each {name} replaced by data's value of that name as a quoted SQL literal, NULL where data has none.
         /// </summary>
         public string getQueryDB(string query, JObject data)
@@ -46,7 +54,7 @@ namespace BrivoLix.Models.Sales
             return placeholder.Replace(query, m =>
             {
                 string value = Value(data, m.Groups[1].Value);
-                return value == null ? "NULL" : "'" + value.Replace("\\", "\\\\").Replace("'", "''") + "'";
+                return value == null ? "NULL" : "'" + EscapeSql(value) + "'";
             });
         }
 
